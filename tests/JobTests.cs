@@ -1,0 +1,50 @@
+// One test a job of ../shared/JOBS.md, through the scene as host/ builds it, driven as the player or a scene's binding drives it.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)] // the engine's state is static
+
+public class JobTests : IDisposable
+{
+    protected readonly string dir = Directory.CreateTempSubdirectory("dialogue").FullName;
+    protected MainScene scene;
+    protected DialogueSystem d => scene.dialogue;
+
+    public JobTests() => Start();
+
+    public void Dispose() => Directory.Delete(dir, true);
+
+    protected void Start(string csv = null) =>
+        scene = new MainScene(csv ?? Path.Combine(AppContext.BaseDirectory, "Dialogue.csv"), dir);
+
+    protected void Talk(string myId) => scene.Frame(() => d.OnClickObjectA(myId));
+    protected void Next() => Assert.True(scene.Click(d.MainButton));
+    protected void Choose(int n) => Assert.True(scene.Click(new[] { d.SelectBtn1, d.SelectBtn2, d.SelectBtn3 }[n - 1]));
+    protected void ToAnswers() { Talk("b000"); Next(); Next(); }
+    protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
+    protected string Saved(string file) => File.ReadAllText(Path.Combine(dir, file));
+    protected string[] Scenes() => Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).ToArray();
+
+    protected string Shown3() => string.Join("|", new[] { (d.SelectBtn1, d.Select1_Text), (d.SelectBtn2, d.Select2_Text), (d.SelectBtn3, d.Select3_Text) }
+        .Select(b => Shown(b.Item1) ? b.Item2.text : "-"));
+
+    [Fact]
+    public void Job01_TalkOpensFirstRowTypedOut()
+    {
+        Talk("b000");
+        Assert.True(d.DialoguePanel.activeSelf);
+        Assert.Equal("艾拉", d.TMP_Name.text);
+        Assert.Equal("城门守卫", d.TMP_Title.text);
+        Assert.Same(d.SpriteList[0], d.TargetImage.sprite);
+        Assert.Equal("", d.TMP_Content.text);
+        scene.Wait(0.1f);
+        Assert.Equal("站住", d.TMP_Content.text);
+        scene.Wait(2);
+        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
+    }
+}
