@@ -122,6 +122,7 @@ public Button cancelButton; // 选项二：取消存档
 		
 		// 复制Locked.csv到可写路径（首次启动执行）
         InitLockedCsvFile();
+        ReloadLockedCsvData();
 		playerCurrentMaskId = "a00"; // 默认当前面具
 		
 		// 初始化路径（可写路径，支持后续写入）
@@ -929,7 +930,7 @@ private void ReloadLockedCsvData()
     lockedOptionDict.Clear();
     
     // 查找可写路径的CSV文件
-    string csvPath = Path.Combine(Application.persistentDataPath, "LockedData.csv");
+    string csvPath = Path.Combine(Application.persistentDataPath, "Locked.csv");
     if (!File.Exists(csvPath))
     {
         Debug.LogError($"【重新加载失败】可写路径下无LockedData.csv！路径：{csvPath}");
@@ -1368,6 +1369,7 @@ private void OnChoiceClick(DialogueData selectedOption)
         {
             textComp.text = "";
         }
+        StopTimer(); // 停止解锁后重新显示选项时启动的计时器
         MainButton.gameObject.SetActive(true);
         Debug.Log($"【对话系统】选项跳转成功 → 目标DialogId：{afterChoiceId}");
     }

@@ -47,4 +47,22 @@ public class JobTests : IDisposable
         scene.Wait(2);
         Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
     }
+
+    [Fact]
+    public void Job04_UnlockedAnswerShowsAndHolds()
+    {
+        ToAnswers();
+        Assert.False(Shown(d.SelectBtn2));
+        Choose(1);
+        scene.Wait(11);
+        Assert.Equal(1, d.DoubtValue);
+        Assert.Contains("lock01,SHOWTEXT,1", Saved("Locked.csv"));
+        Next();
+        Next();
+        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Shown3());
+
+        Start();
+        ToAnswers();
+        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Shown3());
+    }
 }
