@@ -1561,6 +1561,7 @@ private void EndDialogue()
 	
 	private void Died()
 	{ 
+	DoubtValue = 0f; // 怀疑值清零
 	EndDialogue();
 	}
 	

@@ -65,4 +65,18 @@ public class JobTests : IDisposable
         ToAnswers();
         Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Shown3());
     }
+
+    [Fact]
+    public void Job06_DoubtEndingClosesAndClearsDoubt()
+    {
+        Talk("b000");
+        Next();
+        scene.Frame(() => d.SetDoubtValue(3));
+        Assert.False(d.DialoguePanel.activeSelf);
+        Assert.Equal("你的话漏洞百出，卫兵，拿下！", d.TMP_Content.text);
+        Assert.Equal(0, d.DoubtValue);
+        Assert.Equal("怀疑值：0.0", d.TMP_Doubt.text);
+        ToAnswers();
+        Assert.True(d.DialoguePanel.activeSelf);
+    }
 }
