@@ -91,7 +91,7 @@ public static class Program
         if (d.DialoguePanel.activeSelf)
             Console.WriteLine($"[dialogue] {d.TMP_Name.text} ({d.TMP_Title.text}) sprite {d.TargetImage.sprite?.name}: {d.TMP_Content.text}");
         else
-            Console.WriteLine($"[dialogue closed] {d.TMP_Content.text}");
+            Console.WriteLine("[dialogue closed]");
         Console.WriteLine($"  {d.TMP_Doubt.text}  {d.TMP_Timer.text}");
         var buttons = new[] { (d.MainButton, "main"), (d.SelectBtn1, "1: " + d.Select1_Text.text),
             (d.SelectBtn2, "2: " + d.Select2_Text.text), (d.SelectBtn3, "3: " + d.Select3_Text.text) };
