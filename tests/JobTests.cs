@@ -1,38 +1,11 @@
 // One test a job of ../shared/JOBS.md, through the scene as host/ builds it, driven as the player or a scene's binding drives it.
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)] // the engine's state is static
-
-public class JobTests : IDisposable
+public class JobTests : SceneTest
 {
-    protected readonly string dir = Directory.CreateTempSubdirectory("dialogue").FullName;
-    protected MainScene scene;
-    protected DialogueSystem d => scene.dialogue;
-
-    public JobTests() => Start();
-
-    public void Dispose() => Directory.Delete(dir, true);
-
-    protected void Start(string csv = null) =>
-        scene = new MainScene(csv ?? Path.Combine(AppContext.BaseDirectory, "Dialogue.csv"), dir);
-
-    protected void Talk(string myId) => scene.Frame(() => d.OnClickObjectA(myId));
-    protected void Next() => Assert.True(scene.Click(d.MainButton));
-    protected void Choose(int n) => Assert.True(scene.Click(new[] { d.SelectBtn1, d.SelectBtn2, d.SelectBtn3 }[n - 1]));
-    protected void ToAnswers() { Talk("b000"); Next(); Next(); }
-    protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
-    protected string Saved(string file) => File.ReadAllText(Path.Combine(dir, file));
-    protected string[] Scenes() => Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).ToArray();
-
-    protected string Shown3() => string.Join("|", new[] { (d.SelectBtn1, d.Select1_Text), (d.SelectBtn2, d.Select2_Text), (d.SelectBtn3, d.Select3_Text) }
-        .Select(b => Shown(b.Item1) ? b.Item2.text : "-"));
-
     [Fact]
     public void Job01_TalkOpensFirstRowTypedOut()
     {
@@ -49,6 +22,33 @@ public class JobTests : IDisposable
     }
 
     [Fact]
+    public void Job02_ReadOnToTheAnswers()
+    {
+        Talk("b000");
+        Next();
+        scene.Wait(2);
+        Assert.Equal("你这么晚来做什么？", d.TMP_Content.text);
+        Assert.Same(d.SpriteList[1], d.TargetImage.sprite);
+        Next();
+        Assert.False(Shown(d.MainButton));
+        Assert.Equal("我迷路了。|-|与你无关。", Answers());
+        Assert.Equal("剩余时间：10.0s", d.TMP_Timer.text);
+    }
+
+    [Fact]
+    public void Job03_ChooseAnAnswer()
+    {
+        ToAnswers();
+        Choose(1);
+        Assert.Equal(1, d.DoubtValue);
+        Assert.Equal("怀疑值：1.0", d.TMP_Doubt.text);
+        scene.Wait(2);
+        Assert.Equal("迷路？记住口令再来。", d.TMP_Content.text);
+        Assert.True(Shown(d.MainButton));
+        Assert.Equal("-|-|-", Answers());
+    }
+
+    [Fact]
     public void Job04_UnlockedAnswerShowsAndHolds()
     {
         ToAnswers();
@@ -59,11 +59,26 @@ public class JobTests : IDisposable
         Assert.Contains("lock01,SHOWTEXT,1", Saved("Locked.csv"));
         Next();
         Next();
-        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Shown3());
+        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Answers());
 
         Start();
         ToAnswers();
-        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Shown3());
+        Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Answers());
+    }
+
+    [Fact]
+    public void Job05_TimerAddsOneDoubtOnceAndStopsOnChoice()
+    {
+        ToAnswers();
+        scene.Wait(5);
+        Assert.Equal("剩余时间：5.0s", d.TMP_Timer.text);
+        scene.Wait(5);
+        Assert.Equal(1, d.DoubtValue);
+        scene.Wait(20);
+        Assert.Equal(1, d.DoubtValue);
+        Choose(1);
+        scene.Wait(11);
+        Assert.Equal(2, d.DoubtValue);
     }
 
     [Fact]
@@ -78,5 +93,115 @@ public class JobTests : IDisposable
         Assert.Equal("怀疑值：0.0", d.TMP_Doubt.text);
         ToAnswers();
         Assert.True(d.DialoguePanel.activeSelf);
+    }
+
+    [Fact]
+    public void Job07_ConversationEndArchivesAndLoadsMapOnce()
+    {
+        Talk("b001");
+        Next();
+        Next();
+        Assert.False(d.DialoguePanel.activeSelf);
+        Assert.StartsWith("n02,b001,a00,0.00,0.00,", Saved("TempArchive.csv"));
+        Assert.Equal(new[] { "Main" }, Scenes());
+        scene.Wait(5);
+        Assert.Equal(new[] { "Main", "Map" }, Scenes());
+    }
+
+    [Fact]
+    public void Job08_SaveToASlot()
+    {
+        EndB001WithTrust(2);
+        RightClickSlot(1);
+        Assert.True(d.saveOptionPanel.activeSelf);
+        Assert.True(scene.Click(d.saveButton));
+        Assert.False(d.saveOptionPanel.activeSelf);
+        Assert.Equal(new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot", "n02,b001,a00,2.00,0.00,1" }, File.ReadAllLines(Path.Combine(dir, "Archive.csv")));
+    }
+
+    [Fact]
+    public void Job09_LoadASlot()
+    {
+        File.WriteAllLines(Path.Combine(dir, "Archive.csv"), new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot",
+            "n01,b000,a01,5.00,2.00,0", "n01,b000,a00,3.00,1.00,0" });
+        Input.mouseButtonDown = 0;
+        scene.Frame(() => d.OnLeftClickSaveSlot(0));
+        Assert.Equal(3, d.TrustValue);
+        Assert.Equal(1, d.DoubtValue);
+        Assert.True(d.DialoguePanel.activeSelf);
+        scene.Wait(2);
+        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
+    }
+
+    [Fact]
+    public void Job10_WearAMask()
+    {
+        scene.Frame(scene.masks.Single(m => m.maskId == "a01").Pass);
+        Talk("b000");
+        scene.Wait(2);
+        Assert.Equal("大人！您怎么亲自来了？", d.TMP_Content.text);
+
+        Start();
+        scene.Frame(() => d.SetPlayerMaskId("a01"));
+        Assert.True(d.DialoguePanel.activeSelf);
+        Next();
+        scene.Wait(2);
+        Assert.Equal("请进，城门为您而开。", d.TMP_Content.text);
+    }
+
+    [Fact]
+    public void Job11_StartDialogueManually()
+    {
+        scene.Frame(d.StartDialogueManually);
+        Assert.True(d.DialoguePanel.activeSelf);
+        Next();
+        scene.Wait(2);
+        Assert.Equal("你这么晚来做什么？", d.TMP_Content.text);
+    }
+
+    [Fact]
+    public void Job12_SetValuesAndControls()
+    {
+        scene.Frame(() => { d.SetDoubtValue(1.5f); d.SetTrustValue(4); });
+        Assert.Equal("怀疑值：1.5", d.TMP_Doubt.text);
+        Assert.Equal(4, d.TrustValue);
+        ToAnswers();
+        scene.Frame(d.HideSelectButtons);
+        Assert.Equal("-|-|-", Answers());
+        Assert.True(Shown(d.MainButton));
+        scene.Frame(d.ResetTimer);
+        Assert.Equal("计时：0.0s", d.TMP_Timer.text);
+        scene.Frame(() => d.LoadNextDialogue("bb0"));
+        Assert.Equal("我迷路了。|-|与你无关。", Answers());
+    }
+
+    [Fact]
+    public void Job13_Map()
+    {
+        Input.keyDown = KeyCode.Escape;
+        scene.Frame();
+        Assert.Equal(new[] { "Main", "Map" }, Scenes());
+        Input.keyDown = KeyCode.Escape;
+        scene.Frame();
+        Assert.Equal(new[] { "Main" }, Scenes());
+        scene.Frame(() => scene.map.Transfer("Town"));
+        Assert.Equal(new[] { "Town" }, Scenes());
+        scene.map.canEsc = false;
+        Input.keyDown = KeyCode.Escape;
+        scene.Frame();
+        Assert.Equal(new[] { "Town" }, Scenes());
+    }
+
+    [Fact]
+    public void Job14_QuitDeletesTempArchive()
+    {
+        EndB001WithTrust(0);
+        Assert.True(File.Exists(Path.Combine(dir, "TempArchive.csv")));
+        scene.Frame(scene.map.Exit);
+        Assert.False(File.Exists(Path.Combine(dir, "TempArchive.csv")));
+
+        File.WriteAllText(Path.Combine(dir, "TempArchive.csv"), "n02,b001,a00,0.00,0.00,x\n");
+        Start();
+        Assert.False(File.Exists(Path.Combine(dir, "TempArchive.csv")));
     }
 }

@@ -1,0 +1,49 @@
+// The scene as host/ builds it, in a save folder of its own, with the player's clicks and the frames that pass.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)] // the engine's state is static
+
+public abstract class SceneTest : IDisposable
+{
+    protected readonly string dir = Directory.CreateTempSubdirectory("dialogue").FullName;
+    protected MainScene scene;
+    protected DialogueSystem d => scene.dialogue;
+
+    protected SceneTest() => Start();
+
+    public void Dispose() => Directory.Delete(dir, true);
+
+    protected void Start(string csv = null) =>
+        scene = new MainScene(csv ?? Path.Combine(AppContext.BaseDirectory, "Dialogue.csv"), dir);
+
+    protected void Talk(string myId) => scene.Frame(() => d.OnClickObjectA(myId));
+    protected void Next() => Assert.True(scene.Click(d.MainButton));
+    protected void Choose(int n) => Assert.True(scene.Click(new[] { d.SelectBtn1, d.SelectBtn2, d.SelectBtn3 }[n - 1]));
+    protected void ToAnswers() { Talk("b000"); Next(); Next(); }
+    protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
+    protected string Saved(string file) => File.ReadAllText(Path.Combine(dir, file));
+    protected string[] Scenes() => Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).ToArray();
+
+    protected string Answers() => string.Join("|", new[] { (d.SelectBtn1, d.Select1_Text), (d.SelectBtn2, d.Select2_Text), (d.SelectBtn3, d.Select3_Text) }
+        .Select(b => Shown(b.Item1) ? b.Item2.text : "-"));
+
+    protected void EndB001WithTrust(float trust)
+    {
+        Talk("b001");
+        scene.Frame(() => d.SetTrustValue(trust));
+        Next();
+        Next();
+    }
+
+    protected void RightClickSlot(int slot)
+    {
+        Input.mouseButtonDown = 1;
+        scene.Frame(() => d.OnRightClickSaveSlot(slot));
+    }
+}
