@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -76,6 +77,10 @@ public class MainScene
     {
         for (int i = 0; i < Math.Ceiling(seconds / FrameTime); i++) Frame();
     }
+
+    // The names of the loaded scenes, in load order.
+    public static string[] LoadedScenes() =>
+        Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).ToArray();
 
     // A player's click: only a button that is shown takes it.
     public bool Click(Button button)

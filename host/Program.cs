@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Program
@@ -97,6 +96,6 @@ public static class Program
             (d.SelectBtn2, "2: " + d.Select2_Text.text), (d.SelectBtn3, "3: " + d.Select3_Text.text) };
         Console.WriteLine("  buttons: " + string.Join(" | ", buttons.Where(b => b.Item1.gameObject.activeInHierarchy).Select(b => b.Item2)));
         if (d.saveOptionPanel.activeSelf) Console.WriteLine("  [save panel] save | cancel");
-        Console.WriteLine("  scenes: " + string.Join(", ", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)));
+        Console.WriteLine("  scenes: " + string.Join(", ", MainScene.LoadedScenes()));
     }
 }

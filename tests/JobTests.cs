@@ -103,9 +103,9 @@ public class JobTests : SceneTest
         Next();
         Assert.False(d.DialoguePanel.activeSelf);
         Assert.StartsWith("n02,b001,a00,0.00,0.00,", Saved("TempArchive.csv"));
-        Assert.Equal(new[] { "Main" }, Scenes());
+        Assert.Equal(new[] { "Main" }, MainScene.LoadedScenes());
         scene.Wait(5);
-        Assert.Equal(new[] { "Main", "Map" }, Scenes());
+        Assert.Equal(new[] { "Main", "Map" }, MainScene.LoadedScenes());
     }
 
     [Fact]
@@ -180,16 +180,16 @@ public class JobTests : SceneTest
     {
         Input.keyDown = KeyCode.Escape;
         scene.Frame();
-        Assert.Equal(new[] { "Main", "Map" }, Scenes());
+        Assert.Equal(new[] { "Main", "Map" }, MainScene.LoadedScenes());
         Input.keyDown = KeyCode.Escape;
         scene.Frame();
-        Assert.Equal(new[] { "Main" }, Scenes());
+        Assert.Equal(new[] { "Main" }, MainScene.LoadedScenes());
         scene.Frame(() => scene.map.Transfer("Town"));
-        Assert.Equal(new[] { "Town" }, Scenes());
+        Assert.Equal(new[] { "Town" }, MainScene.LoadedScenes());
         scene.map.canEsc = false;
         Input.keyDown = KeyCode.Escape;
         scene.Frame();
-        Assert.Equal(new[] { "Town" }, Scenes());
+        Assert.Equal(new[] { "Town" }, MainScene.LoadedScenes());
     }
 
     [Fact]

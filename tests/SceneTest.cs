@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -28,7 +27,6 @@ public abstract class SceneTest : IDisposable
     protected void ToAnswers() { Talk("b000"); Next(); Next(); }
     protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
     protected string Saved(string file) => File.ReadAllText(Path.Combine(dir, file));
-    protected string[] Scenes() => Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).ToArray();
 
     protected string Answers() => string.Join("|", new[] { (d.SelectBtn1, d.Select1_Text), (d.SelectBtn2, d.Select2_Text), (d.SelectBtn3, d.Select3_Text) }
         .Select(b => Shown(b.Item1) ? b.Item2.text : "-"));
