@@ -457,6 +457,7 @@ private void FindAndShowStartDialog(string targetMyId)
             StopCoroutine(typewriterCoroutine);
             TMP_Content.text = currentFullText; // 直接显示完整对话
             typewriterCoroutine = null; // 清空协程引用
+            return; // 本次点击只补全当前句，再次点击才加载下一句
         }
 
 		LoadNextDialogue("bb0");// 从第一批选项开始
@@ -578,12 +579,12 @@ public void LoadNextDialogue(string targetBatchKey = "bb0")
         // 1. 拼接唯一Key
         string combinedKey = $"{nameId}_{maskId}";
         
-        // 2. 累加数值到字典
+        // 2. 记录数值到字典（传入的Trust/Doubt已是累计值，不再重复累加）
         if (nameIdMaskIdTotal.ContainsKey(combinedKey))
         {
             nameIdMaskIdTotal[combinedKey] = (
-                nameIdMaskIdTotal[combinedKey].love + love,
-                nameIdMaskIdTotal[combinedKey].doubt + doubt
+                love,
+                doubt
             );
         }
         else
@@ -1656,6 +1657,7 @@ private void EndDialogue()
         // 等待打印间隔
         yield return new WaitForSeconds(typeSpeed);
     }
+    typewriterCoroutine = null; // 打印完成，清空协程引用
 }
 
 	//存储对话配表单行的所有核心数据

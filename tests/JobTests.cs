@@ -25,6 +25,8 @@ public class JobTests : SceneTest
     public void Job02_ReadOnToTheAnswers()
     {
         Talk("b000");
+        Assert.True(scene.Click(d.MainButton));
+        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
         Next();
         scene.Wait(2);
         Assert.Equal("你这么晚来做什么？", d.TMP_Content.text);

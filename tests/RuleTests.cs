@@ -89,7 +89,7 @@ public class RuleTests : SceneTest
         EndB001WithTrust(2);
         RightClickSlot(1);
         scene.Click(d.saveButton);
-        EndB001WithTrust(1);
+        EndB001WithTrust(3);
         RightClickSlot(0);
         scene.Click(d.saveButton);
         Assert.Equal(new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot", "n02,b001,a00,3.00,0.00,0" }, File.ReadAllLines(Path.Combine(dir, "Archive.csv")));

@@ -22,7 +22,7 @@ public abstract class SceneTest : IDisposable
         scene = new MainScene(csv ?? Path.Combine(AppContext.BaseDirectory, "Dialogue.csv"), dir);
 
     protected void Talk(string myId) => scene.Frame(() => d.OnClickObjectA(myId));
-    protected void Next() => Assert.True(scene.Click(d.MainButton));
+    protected void Next() { scene.Wait(1); Assert.True(scene.Click(d.MainButton)); } // once the line is typed out
     protected void Choose(int n) => Assert.True(scene.Click(new[] { d.SelectBtn1, d.SelectBtn2, d.SelectBtn3 }[n - 1]));
     protected void ToAnswers() { Talk("b000"); Next(); Next(); }
     protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
