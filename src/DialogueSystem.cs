@@ -881,7 +881,7 @@ private void WriteLockedDataToCsv()
         // 保留表头行
         newContent.AppendLine(originalLines[0]);
 
-        // 遍历数据行，更新解锁列（仅修改需解锁的行）
+        // 遍历数据行，按内存状态更新解锁列
         for (int i = 1; i < originalLines.Length; i++)
         {
             string line = originalLines[i].Trim();
@@ -900,10 +900,10 @@ private void WriteLockedDataToCsv()
 
             string lockKey = parts[0].Trim();
             // 从内存字典获取最新解锁状态
-            if (lockedOptionDict.TryGetValue(lockKey, out var lockData) && lockData.Locked == 1)
+            if (lockedOptionDict.TryGetValue(lockKey, out var lockData))
             {
-                parts[2] = "1"; // 修改Locked列为1（解锁）
-                Debug.Log($"【写入成功】修改{lockKey} → Locked列设为1");
+                parts[2] = lockData.Locked.ToString(); // 修改Locked列为内存状态（1=解锁，0=锁定）
+                Debug.Log($"【写入成功】修改{lockKey} → Locked列设为{parts[2]}");
             }
 
             // 拼接回CSV行格式

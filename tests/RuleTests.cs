@@ -81,6 +81,8 @@ public class RuleTests : SceneTest
         Assert.Contains("lock01,SHOWTEXT,1", Saved("Locked.csv"));
         ToAnswers();
         Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Answers());
+        scene.Frame(() => d.UpdateLockedStatus("lock01", false));
+        Assert.Contains("lock01,SHOWTEXT,0", Saved("Locked.csv"));
     }
 
     [Fact]
