@@ -580,17 +580,7 @@ public void LoadNextDialogue(string targetBatchKey = "bb0")
         string combinedKey = $"{nameId}_{maskId}";
         
         // 2. 记录数值到字典（传入的Trust/Doubt已是累计值，不再重复累加）
-        if (nameIdMaskIdTotal.ContainsKey(combinedKey))
-        {
-            nameIdMaskIdTotal[combinedKey] = (
-                love,
-                doubt
-            );
-        }
-        else
-        {
-            nameIdMaskIdTotal[combinedKey] = (love, doubt);
-        }
+        nameIdMaskIdTotal[combinedKey] = (love, doubt);
 
         // 3. 格式化时间（保留秒）
         string currentTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
