@@ -1,4 +1,4 @@
-// One test a job of ../shared/JOBS.md, through the scene as host/ builds it, driven as the player or a scene's binding drives it.
+// One test for each thing a player or a scene's binding does, through the scene as host/ builds it.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -7,7 +7,7 @@ using Xunit;
 public class JobTests : SceneTest
 {
     [Fact]
-    public void Job01_TalkOpensFirstRowTypedOut()
+    public void TalkOpensFirstRowTypedOut()
     {
         Talk("b000");
         Assert.True(d.DialoguePanel.activeSelf);
@@ -22,7 +22,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job02_ReadOnToTheAnswers()
+    public void ReadOnToTheAnswers()
     {
         Talk("b000");
         Assert.True(scene.Click(d.MainButton));
@@ -38,7 +38,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job03_ChooseAnAnswer()
+    public void ChooseAnAnswer()
     {
         ToAnswers();
         Choose(1);
@@ -51,7 +51,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job04_UnlockedAnswerShowsAndHolds()
+    public void UnlockedAnswerShowsAndHolds()
     {
         ToAnswers();
         Assert.False(Shown(d.SelectBtn2));
@@ -69,7 +69,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job05_TimerAddsOneDoubtOnceAndStopsOnChoice()
+    public void TimerAddsOneDoubtOnceAndStopsOnChoice()
     {
         ToAnswers();
         scene.Wait(5);
@@ -84,7 +84,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job06_DoubtEndingClosesAndClearsDoubt()
+    public void DoubtEndingClosesAndClearsDoubt()
     {
         Talk("b000");
         Next();
@@ -98,7 +98,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job07_ConversationEndArchivesAndLoadsMapOnce()
+    public void ConversationEndArchivesAndLoadsMapOnce()
     {
         Talk("b001");
         Next();
@@ -111,7 +111,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job08_SaveToASlot()
+    public void SaveToASlot()
     {
         EndB001WithTrust(2);
         RightClickSlot(1);
@@ -122,7 +122,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job09_LoadASlot()
+    public void LoadASlot()
     {
         File.WriteAllLines(Path.Combine(dir, "Archive.csv"), new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot",
             "n01,b000,a01,5.00,2.00,0", "n01,b000,a00,3.00,1.00,0" });
@@ -136,7 +136,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job10_WearAMask()
+    public void WearAMask()
     {
         scene.Frame(scene.masks.Single(m => m.maskId == "a01").Pass);
         Talk("b000");
@@ -152,7 +152,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job11_StartDialogueManually()
+    public void StartDialogueManually()
     {
         scene.Frame(d.StartDialogueManually);
         Assert.True(d.DialoguePanel.activeSelf);
@@ -162,7 +162,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job12_SetValuesAndControls()
+    public void SetValuesAndControls()
     {
         scene.Frame(() => { d.SetDoubtValue(1.5f); d.SetTrustValue(4); });
         Assert.Equal("怀疑值：1.5", d.TMP_Doubt.text);
@@ -178,7 +178,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job13_Map()
+    public void EscapeTogglesMapAndTransferLoadsAScene()
     {
         Input.keyDown = KeyCode.Escape;
         scene.Frame();
@@ -195,7 +195,7 @@ public class JobTests : SceneTest
     }
 
     [Fact]
-    public void Job14_QuitDeletesTempArchive()
+    public void QuitDeletesTempArchive()
     {
         EndB001WithTrust(0);
         Assert.True(File.Exists(Path.Combine(dir, "TempArchive.csv")));

@@ -1,4 +1,4 @@
-// The rules, branches and error paths the jobs rest on, related cases grouped.
+// The rules and error paths under those: bad input, the value floor, the doubt endings, the locks and the save slots.
 using System.IO;
 using Xunit;
 
