@@ -86,16 +86,17 @@ public static class Program
 
     private static void Show(MainScene scene)
     {
-        var d = scene.dialogue;
-        if (d.DialoguePanel.activeSelf)
-            Console.WriteLine($"[dialogue] {d.TMP_Name.text} ({d.TMP_Title.text}) sprite {d.TargetImage.sprite?.name}: {d.TMP_Content.text}");
+        var dialogue = scene.dialogue;
+        if (dialogue.DialoguePanel.activeSelf)
+            Console.WriteLine($"[dialogue] {dialogue.TMP_Name.text} ({dialogue.TMP_Title.text}) " +
+                $"sprite {dialogue.TargetImage.sprite?.name}: {dialogue.TMP_Content.text}");
         else
             Console.WriteLine("[dialogue closed]");
-        Console.WriteLine($"  {d.TMP_Doubt.text}  {d.TMP_Timer.text}");
-        var buttons = new[] { (d.MainButton, "main"), (d.SelectBtn1, "1: " + d.Select1_Text.text),
-            (d.SelectBtn2, "2: " + d.Select2_Text.text), (d.SelectBtn3, "3: " + d.Select3_Text.text) };
-        Console.WriteLine("  buttons: " + string.Join(" | ", buttons.Where(b => b.Item1.gameObject.activeInHierarchy).Select(b => b.Item2)));
-        if (d.saveOptionPanel.activeSelf) Console.WriteLine("  [save panel] save | cancel");
+        Console.WriteLine($"  {dialogue.TMP_Doubt.text}  {dialogue.TMP_Timer.text}");
+        var buttons = new[] { (button: dialogue.MainButton, label: "main"), (button: dialogue.SelectBtn1, label: "1: " + dialogue.Select1_Text.text),
+            (button: dialogue.SelectBtn2, label: "2: " + dialogue.Select2_Text.text), (button: dialogue.SelectBtn3, label: "3: " + dialogue.Select3_Text.text) };
+        Console.WriteLine("  buttons: " + string.Join(" | ", buttons.Where(entry => entry.button.gameObject.activeInHierarchy).Select(entry => entry.label)));
+        if (dialogue.saveOptionPanel.activeSelf) Console.WriteLine("  [save panel] save | cancel");
         Console.WriteLine("  scenes: " + string.Join(", ", MainScene.LoadedScenes()));
     }
 }

@@ -10,31 +10,31 @@ public class JobTests : SceneTest
     public void TalkOpensFirstRowTypedOut()
     {
         Talk("b000");
-        Assert.True(d.DialoguePanel.activeSelf);
-        Assert.Equal("艾拉", d.TMP_Name.text);
-        Assert.Equal("城门守卫", d.TMP_Title.text);
-        Assert.Same(d.SpriteList[0], d.TargetImage.sprite);
-        Assert.Equal("", d.TMP_Content.text);
+        Assert.True(dialogue.DialoguePanel.activeSelf);
+        Assert.Equal("艾拉", dialogue.TMP_Name.text);
+        Assert.Equal("城门守卫", dialogue.TMP_Title.text);
+        Assert.Same(dialogue.SpriteList[0], dialogue.TargetImage.sprite);
+        Assert.Equal("", dialogue.TMP_Content.text);
         scene.Wait(0.1f);
-        Assert.Equal("站住", d.TMP_Content.text);
+        Assert.Equal("站住", dialogue.TMP_Content.text);
         scene.Wait(2);
-        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
+        Assert.Equal("站住！夜里谁在城门外？", dialogue.TMP_Content.text);
     }
 
     [Fact]
     public void ReadOnToTheAnswers()
     {
         Talk("b000");
-        Assert.True(scene.Click(d.MainButton));
-        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
+        Assert.True(scene.Click(dialogue.MainButton));
+        Assert.Equal("站住！夜里谁在城门外？", dialogue.TMP_Content.text);
         Next();
         scene.Wait(2);
-        Assert.Equal("你这么晚来做什么？", d.TMP_Content.text);
-        Assert.Same(d.SpriteList[1], d.TargetImage.sprite);
+        Assert.Equal("你这么晚来做什么？", dialogue.TMP_Content.text);
+        Assert.Same(dialogue.SpriteList[1], dialogue.TargetImage.sprite);
         Next();
-        Assert.False(Shown(d.MainButton));
+        Assert.False(Shown(dialogue.MainButton));
         Assert.Equal("我迷路了。|-|与你无关。", Answers());
-        Assert.Equal("剩余时间：10.0s", d.TMP_Timer.text);
+        Assert.Equal("剩余时间：10.0s", dialogue.TMP_Timer.text);
     }
 
     [Fact]
@@ -42,11 +42,11 @@ public class JobTests : SceneTest
     {
         ToAnswers();
         Choose(1);
-        Assert.Equal(1, d.DoubtValue);
-        Assert.Equal("怀疑值：1.0", d.TMP_Doubt.text);
+        Assert.Equal(1, dialogue.DoubtValue);
+        Assert.Equal("怀疑值：1.0", dialogue.TMP_Doubt.text);
         scene.Wait(2);
-        Assert.Equal("迷路？记住口令再来。", d.TMP_Content.text);
-        Assert.True(Shown(d.MainButton));
+        Assert.Equal("迷路？记住口令再来。", dialogue.TMP_Content.text);
+        Assert.True(Shown(dialogue.MainButton));
         Assert.Equal("-|-|-", Answers());
     }
 
@@ -54,10 +54,10 @@ public class JobTests : SceneTest
     public void UnlockedAnswerShowsAndHolds()
     {
         ToAnswers();
-        Assert.False(Shown(d.SelectBtn2));
+        Assert.False(Shown(dialogue.SelectBtn2));
         Choose(1);
         scene.Wait(11);
-        Assert.Equal(1, d.DoubtValue);
+        Assert.Equal(1, dialogue.DoubtValue);
         Assert.Contains("lock01,SHOWTEXT,1", Saved("Locked.csv"));
         Next();
         Next();
@@ -73,14 +73,14 @@ public class JobTests : SceneTest
     {
         ToAnswers();
         scene.Wait(5);
-        Assert.Equal("剩余时间：5.0s", d.TMP_Timer.text);
+        Assert.Equal("剩余时间：5.0s", dialogue.TMP_Timer.text);
         scene.Wait(5);
-        Assert.Equal(1, d.DoubtValue);
+        Assert.Equal(1, dialogue.DoubtValue);
         scene.Wait(20);
-        Assert.Equal(1, d.DoubtValue);
+        Assert.Equal(1, dialogue.DoubtValue);
         Choose(1);
         scene.Wait(11);
-        Assert.Equal(2, d.DoubtValue);
+        Assert.Equal(2, dialogue.DoubtValue);
     }
 
     [Fact]
@@ -88,13 +88,13 @@ public class JobTests : SceneTest
     {
         Talk("b000");
         Next();
-        scene.Frame(() => d.SetDoubtValue(3));
-        Assert.False(d.DialoguePanel.activeSelf);
-        Assert.Equal("你的话漏洞百出，卫兵，拿下！", d.TMP_Content.text);
-        Assert.Equal(0, d.DoubtValue);
-        Assert.Equal("怀疑值：0.0", d.TMP_Doubt.text);
+        scene.Frame(() => dialogue.SetDoubtValue(3));
+        Assert.False(dialogue.DialoguePanel.activeSelf);
+        Assert.Equal("你的话漏洞百出，卫兵，拿下！", dialogue.TMP_Content.text);
+        Assert.Equal(0, dialogue.DoubtValue);
+        Assert.Equal("怀疑值：0.0", dialogue.TMP_Doubt.text);
         ToAnswers();
-        Assert.True(d.DialoguePanel.activeSelf);
+        Assert.True(dialogue.DialoguePanel.activeSelf);
     }
 
     [Fact]
@@ -103,7 +103,7 @@ public class JobTests : SceneTest
         Talk("b001");
         Next();
         Next();
-        Assert.False(d.DialoguePanel.activeSelf);
+        Assert.False(dialogue.DialoguePanel.activeSelf);
         Assert.StartsWith("n02,b001,a00,0.00,0.00,", Saved("TempArchive.csv"));
         Assert.Equal(new[] { "Main" }, MainScene.LoadedScenes());
         scene.Wait(5);
@@ -115,9 +115,9 @@ public class JobTests : SceneTest
     {
         EndB001WithTrust(2);
         RightClickSlot(1);
-        Assert.True(d.saveOptionPanel.activeSelf);
-        Assert.True(scene.Click(d.saveButton));
-        Assert.False(d.saveOptionPanel.activeSelf);
+        Assert.True(dialogue.saveOptionPanel.activeSelf);
+        Assert.True(scene.Click(dialogue.saveButton));
+        Assert.False(dialogue.saveOptionPanel.activeSelf);
         Assert.Equal(new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot", "n02,b001,a00,2.00,0.00,1" }, File.ReadAllLines(Path.Combine(dir, "Archive.csv")));
     }
 
@@ -127,12 +127,12 @@ public class JobTests : SceneTest
         File.WriteAllLines(Path.Combine(dir, "Archive.csv"), new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot",
             "n01,b000,a01,5.00,2.00,0", "n01,b000,a00,3.00,1.00,0" });
         Input.mouseButtonDown = 0;
-        scene.Frame(() => d.OnLeftClickSaveSlot(0));
-        Assert.Equal(3, d.TrustValue);
-        Assert.Equal(1, d.DoubtValue);
-        Assert.True(d.DialoguePanel.activeSelf);
+        scene.Frame(() => dialogue.OnLeftClickSaveSlot(0));
+        Assert.Equal(3, dialogue.TrustValue);
+        Assert.Equal(1, dialogue.DoubtValue);
+        Assert.True(dialogue.DialoguePanel.activeSelf);
         scene.Wait(2);
-        Assert.Equal("站住！夜里谁在城门外？", d.TMP_Content.text);
+        Assert.Equal("站住！夜里谁在城门外？", dialogue.TMP_Content.text);
     }
 
     [Fact]
@@ -141,39 +141,39 @@ public class JobTests : SceneTest
         scene.Frame(scene.masks.Single(m => m.maskId == "a01").Pass);
         Talk("b000");
         scene.Wait(2);
-        Assert.Equal("大人！您怎么亲自来了？", d.TMP_Content.text);
+        Assert.Equal("大人！您怎么亲自来了？", dialogue.TMP_Content.text);
 
         Start();
-        scene.Frame(() => d.SetPlayerMaskId("a01"));
-        Assert.True(d.DialoguePanel.activeSelf);
+        scene.Frame(() => dialogue.SetPlayerMaskId("a01"));
+        Assert.True(dialogue.DialoguePanel.activeSelf);
         Next();
         scene.Wait(2);
-        Assert.Equal("请进，城门为您而开。", d.TMP_Content.text);
+        Assert.Equal("请进，城门为您而开。", dialogue.TMP_Content.text);
     }
 
     [Fact]
     public void StartDialogueManually()
     {
-        scene.Frame(d.StartDialogueManually);
-        Assert.True(d.DialoguePanel.activeSelf);
+        scene.Frame(dialogue.StartDialogueManually);
+        Assert.True(dialogue.DialoguePanel.activeSelf);
         Next();
         scene.Wait(2);
-        Assert.Equal("你这么晚来做什么？", d.TMP_Content.text);
+        Assert.Equal("你这么晚来做什么？", dialogue.TMP_Content.text);
     }
 
     [Fact]
     public void SetValuesAndControls()
     {
-        scene.Frame(() => { d.SetDoubtValue(1.5f); d.SetTrustValue(4); });
-        Assert.Equal("怀疑值：1.5", d.TMP_Doubt.text);
-        Assert.Equal(4, d.TrustValue);
+        scene.Frame(() => { dialogue.SetDoubtValue(1.5f); dialogue.SetTrustValue(4); });
+        Assert.Equal("怀疑值：1.5", dialogue.TMP_Doubt.text);
+        Assert.Equal(4, dialogue.TrustValue);
         ToAnswers();
-        scene.Frame(d.HideSelectButtons);
+        scene.Frame(dialogue.HideSelectButtons);
         Assert.Equal("-|-|-", Answers());
-        Assert.True(Shown(d.MainButton));
-        scene.Frame(d.ResetTimer);
-        Assert.Equal("计时：0.0s", d.TMP_Timer.text);
-        scene.Frame(() => d.LoadNextDialogue("bb0"));
+        Assert.True(Shown(dialogue.MainButton));
+        scene.Frame(dialogue.ResetTimer);
+        Assert.Equal("计时：0.0s", dialogue.TMP_Timer.text);
+        scene.Frame(() => dialogue.LoadNextDialogue("bb0"));
         Assert.Equal("我迷路了。|-|与你无关。", Answers());
     }
 

@@ -9,9 +9,9 @@ public class RuleTests : SceneTest
     {
         Talk("b000");
         Talk("");
-        Assert.True(d.DialoguePanel.activeSelf);
+        Assert.True(dialogue.DialoguePanel.activeSelf);
         Talk("b999");
-        Assert.False(d.DialoguePanel.activeSelf);
+        Assert.False(dialogue.DialoguePanel.activeSelf);
     }
 
     [Fact]
@@ -23,7 +23,7 @@ public class RuleTests : SceneTest
             "b000,n01,艾拉,,城门守卫,0,a00,,d001,整行,d002,,,,,,,,," });
         Start(csv);
         Talk("b000");
-        Assert.Equal("艾拉", d.TMP_Name.text);
+        Assert.Equal("艾拉", dialogue.TMP_Name.text);
     }
 
     [Fact]
@@ -31,28 +31,28 @@ public class RuleTests : SceneTest
     {
         ToAnswers();
         Choose(3);
-        Assert.Equal(0, d.TrustValue);
-        Assert.Equal(2, d.DoubtValue);
-        scene.Frame(() => d.SetDoubtValue(-1));
-        Assert.Equal(0, d.DoubtValue);
-        d.isValueMin0 = false;
-        scene.Frame(() => d.SetTrustValue(-2));
-        Assert.Equal(-2, d.TrustValue);
+        Assert.Equal(0, dialogue.TrustValue);
+        Assert.Equal(2, dialogue.DoubtValue);
+        scene.Frame(() => dialogue.SetDoubtValue(-1));
+        Assert.Equal(0, dialogue.DoubtValue);
+        dialogue.isValueMin0 = false;
+        scene.Frame(() => dialogue.SetTrustValue(-2));
+        Assert.Equal(-2, dialogue.TrustValue);
     }
 
     [Fact]
     public void SelectButtonCallTakesOnlyOneToThree()
     {
         ToAnswers();
-        scene.Frame(() => { d.OnSelectButtonClick(0); d.OnSelectButtonClick(4); });
+        scene.Frame(() => { dialogue.OnSelectButtonClick(0); dialogue.OnSelectButtonClick(4); });
         Assert.Equal("我迷路了。|-|与你无关。", Answers());
-        Assert.Equal(0, d.DoubtValue);
-        scene.Frame(() => d.OnSelectButtonClick(3));
-        Assert.Equal(2, d.DoubtValue);
+        Assert.Equal(0, dialogue.DoubtValue);
+        scene.Frame(() => dialogue.OnSelectButtonClick(3));
+        Assert.Equal(2, dialogue.DoubtValue);
         Assert.Equal("-|-|-", Answers());
-        Assert.True(Shown(d.MainButton));
+        Assert.True(Shown(dialogue.MainButton));
         scene.Wait(1);
-        Assert.Equal("哼，快走。", d.TMP_Content.text);
+        Assert.Equal("哼，快走。", dialogue.TMP_Content.text);
     }
 
     [Fact]
@@ -61,27 +61,27 @@ public class RuleTests : SceneTest
         ToAnswers();
         Choose(1);
         scene.Wait(2);
-        scene.Frame(() => { d.SetDoubtValue(3); d.MainButton.onClick.Invoke(); });
-        Assert.False(d.DialoguePanel.activeSelf);
-        Assert.Equal("又迷路？你分明是奸细！", d.TMP_Content.text);
-        Assert.Equal(0, d.DoubtValue);
+        scene.Frame(() => { dialogue.SetDoubtValue(3); dialogue.MainButton.onClick.Invoke(); });
+        Assert.False(dialogue.DialoguePanel.activeSelf);
+        Assert.Equal("又迷路？你分明是奸细！", dialogue.TMP_Content.text);
+        Assert.Equal(0, dialogue.DoubtValue);
 
         ToAnswers();
-        scene.Frame(() => d.SetDoubtValue(1));
+        scene.Frame(() => dialogue.SetDoubtValue(1));
         Choose(3);
-        Assert.False(d.DialoguePanel.activeSelf);
-        Assert.Equal("无礼之徒，滚出去！", d.TMP_Content.text);
-        Assert.Equal(0, d.DoubtValue);
+        Assert.False(dialogue.DialoguePanel.activeSelf);
+        Assert.Equal("无礼之徒，滚出去！", dialogue.TMP_Content.text);
+        Assert.Equal(0, dialogue.DoubtValue);
     }
 
     [Fact]
     public void UpdateLockedStatusCallUnlocks()
     {
-        scene.Frame(() => d.UpdateLockedStatus("lock01", true));
+        scene.Frame(() => dialogue.UpdateLockedStatus("lock01", true));
         Assert.Contains("lock01,SHOWTEXT,1", Saved("Locked.csv"));
         ToAnswers();
         Assert.Equal("我迷路了。|SHOWTEXT|与你无关。", Answers());
-        scene.Frame(() => d.UpdateLockedStatus("lock01", false));
+        scene.Frame(() => dialogue.UpdateLockedStatus("lock01", false));
         Assert.Contains("lock01,SHOWTEXT,0", Saved("Locked.csv"));
     }
 
@@ -90,10 +90,10 @@ public class RuleTests : SceneTest
     {
         EndB001WithTrust(2);
         RightClickSlot(1);
-        scene.Click(d.saveButton);
+        scene.Click(dialogue.saveButton);
         EndB001WithTrust(3);
         RightClickSlot(0);
-        scene.Click(d.saveButton);
+        scene.Click(dialogue.saveButton);
         Assert.Equal(new[] { "NameId,MyId,MaskId,Love,Doubt,SaveSlot", "n02,b001,a00,3.00,0.00,0" }, File.ReadAllLines(Path.Combine(dir, "Archive.csv")));
     }
 
@@ -101,26 +101,26 @@ public class RuleTests : SceneTest
     public void SaveWritesNothingWhenRefusedCancelledOrEmpty()
     {
         RightClickSlot(0);
-        Assert.True(scene.Click(d.saveButton));
-        scene.Frame(() => d.OnRightClickSaveSlot(0));
-        Assert.False(d.saveOptionPanel.activeSelf);
+        Assert.True(scene.Click(dialogue.saveButton));
+        scene.Frame(() => dialogue.OnRightClickSaveSlot(0));
+        Assert.False(dialogue.saveOptionPanel.activeSelf);
         EndB001WithTrust(2);
         RightClickSlot(2);
-        Assert.False(d.saveOptionPanel.activeSelf);
+        Assert.False(dialogue.saveOptionPanel.activeSelf);
         RightClickSlot(0);
-        Assert.True(scene.Click(d.cancelButton));
-        Assert.False(d.saveOptionPanel.activeSelf);
-        scene.Frame(d.OnSaveConfirm);
+        Assert.True(scene.Click(dialogue.cancelButton));
+        Assert.False(dialogue.saveOptionPanel.activeSelf);
+        scene.Frame(dialogue.OnSaveConfirm);
         Assert.False(File.Exists(Path.Combine(dir, "Archive.csv")));
     }
 
     [Fact]
     public void LoadSlotTakesOnlyZeroOrOne()
     {
-        scene.Frame(() => d.OnLeftClickSaveSlot(2));
-        Assert.False(d.DialoguePanel.activeSelf);
-        scene.Frame(() => d.OnLeftClickSaveSlot(1));
+        scene.Frame(() => dialogue.OnLeftClickSaveSlot(2));
+        Assert.False(dialogue.DialoguePanel.activeSelf);
+        scene.Frame(() => dialogue.OnLeftClickSaveSlot(1));
         scene.Wait(2);
-        Assert.Equal("客官，要住店吗？", d.TMP_Content.text);
+        Assert.Equal("客官，要住店吗？", dialogue.TMP_Content.text);
     }
 }

@@ -12,7 +12,7 @@ public abstract class SceneTest : IDisposable
 {
     protected readonly string dir = Directory.CreateTempSubdirectory("dialogue").FullName;
     protected MainScene scene;
-    protected DialogueSystem d => scene.dialogue;
+    protected DialogueSystem dialogue => scene.dialogue;
 
     protected SceneTest() => Start();
 
@@ -21,20 +21,21 @@ public abstract class SceneTest : IDisposable
     protected void Start(string csv = null) =>
         scene = new MainScene(csv ?? Path.Combine(AppContext.BaseDirectory, "Dialogue.csv"), dir);
 
-    protected void Talk(string myId) => scene.Frame(() => d.OnClickObjectA(myId));
-    protected void Next() { scene.Wait(1); Assert.True(scene.Click(d.MainButton)); } // once the line is typed out
-    protected void Choose(int n) => Assert.True(scene.Click(new[] { d.SelectBtn1, d.SelectBtn2, d.SelectBtn3 }[n - 1]));
+    protected void Talk(string myId) => scene.Frame(() => dialogue.OnClickObjectA(myId));
+    protected void Next() { scene.Wait(1); Assert.True(scene.Click(dialogue.MainButton)); } // once the line is typed out
+    protected void Choose(int n) => Assert.True(scene.Click(new[] { dialogue.SelectBtn1, dialogue.SelectBtn2, dialogue.SelectBtn3 }[n - 1]));
     protected void ToAnswers() { Talk("b000"); Next(); Next(); }
     protected static bool Shown(Button button) => button.gameObject.activeInHierarchy;
     protected string Saved(string file) => File.ReadAllText(Path.Combine(dir, file));
 
-    protected string Answers() => string.Join("|", new[] { (d.SelectBtn1, d.Select1_Text), (d.SelectBtn2, d.Select2_Text), (d.SelectBtn3, d.Select3_Text) }
-        .Select(b => Shown(b.Item1) ? b.Item2.text : "-"));
+    protected string Answers() => string.Join("|", new[] { (button: dialogue.SelectBtn1, text: dialogue.Select1_Text),
+        (button: dialogue.SelectBtn2, text: dialogue.Select2_Text), (button: dialogue.SelectBtn3, text: dialogue.Select3_Text) }
+        .Select(answer => Shown(answer.button) ? answer.text.text : "-"));
 
     protected void EndB001WithTrust(float trust)
     {
         Talk("b001");
-        scene.Frame(() => d.SetTrustValue(trust));
+        scene.Frame(() => dialogue.SetTrustValue(trust));
         Next();
         Next();
     }
@@ -42,6 +43,6 @@ public abstract class SceneTest : IDisposable
     protected void RightClickSlot(int slot)
     {
         Input.mouseButtonDown = 1;
-        scene.Frame(() => d.OnRightClickSaveSlot(slot));
+        scene.Frame(() => dialogue.OnRightClickSaveSlot(slot));
     }
 }
