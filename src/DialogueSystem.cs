@@ -912,7 +912,7 @@ private void WriteLockedDataToCsv()
 }
 
 /// <summary>
-/// 重新加载LockedData.csv数据到内存
+/// 重新加载Locked.csv数据到内存
 /// </summary>
 private void ReloadLockedCsvData()
 {
@@ -924,7 +924,7 @@ private void ReloadLockedCsvData()
     string csvPath = Path.Combine(Application.persistentDataPath, "Locked.csv");
     if (!File.Exists(csvPath))
     {
-        Debug.LogError($"【重新加载失败】可写路径下无LockedData.csv！路径：{csvPath}");
+        Debug.LogError($"【重新加载失败】可写路径下无Locked.csv！路径：{csvPath}");
         return;
     }
 
@@ -932,7 +932,7 @@ private void ReloadLockedCsvData()
     string csvContent = File.ReadAllText(csvPath, Encoding.UTF8);
     // 重新解析数据
     ParseLockedCsvContent(csvContent);
-    Debug.Log($"【重新加载成功】读取LockedData.csv → 数据量：{lockedOptionList.Count}");
+    Debug.Log($"【重新加载成功】读取Locked.csv → 数据量：{lockedOptionList.Count}");
 }
 
 
@@ -1223,7 +1223,7 @@ public void LoadNextDialogueAfterSelect(int btnNum)
                 }
                 else
                 {
-                    Debug.LogWarning($"【对话系统】CSV A中无{lockKey}，选项文本为空");
+                    Debug.LogWarning($"【对话系统】Locked.csv中无{lockKey}，选项文本为空");
                 }
             }
             else
@@ -1420,7 +1420,7 @@ private void OnChoiceClick(DialogueData selectedOption)
         }
         else
         {
-            Debug.Log($"【初始化】可写路径已存在LockedData.csv，无需复制");
+            Debug.Log($"【初始化】可写路径已存在Locked.csv，无需复制");
         }
     }
 
@@ -1614,7 +1614,7 @@ private void EndDialogue()
         
         // 设置对话ID（此时currentDialogId将不再为空）
         currentDialogId = targetId;
-        Debug.Log($"【对话系统】已设置起始对话ID：{targetId}（CSV B第一列）");
+        Debug.Log($"【对话系统】已设置起始对话ID：{targetId}（Dialogue.csv第一列）");
         
         // 显示UI并加载配表
         DialoguePanel.SetActive(true);
